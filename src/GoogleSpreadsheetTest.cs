@@ -1,11 +1,7 @@
 using System;
-using ArabicSupport;
 using AlleTro;
 using NiceJson;
-using Parse;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Object = UnityEngine.Object;
 /// <summary>
 /// Logs the gss1 result and shows a second instance set up from code.
