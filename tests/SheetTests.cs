@@ -21,7 +21,8 @@ public class WebScriptServer : IDisposable
         Directory.CreateDirectory(Path.Combine(sheets, "book"));
         File.WriteAllText(Path.Combine(sheets, "book", "Leaf1.csv"), "name,level\nAda,3\nBob,1\n");
         File.WriteAllText(Path.Combine(sheets, "book", "Leaf Two.csv"), "name\nCleo\n");
-        new Thread(() => WebScript.Program.Main(new[] { url, sheets, "secret" })) { IsBackground = true }.Start();
+        File.WriteAllText(Path.Combine(sheets, "book", "Q&A+#1%.csv"), "name\nDan\n");
+        new Thread(() => WebScript.Program.Main(new[] { url, sheets, "s&cret+#%" })) { IsBackground = true }.Start();
         for (int tries = 0; tries < 100; tries++)
         {
             try
@@ -68,7 +69,7 @@ public class SheetTests : IClassFixture<WebScriptServer>, IDisposable
         sheet.webServiceUrl = webServiceUrl;
         sheet.spreadsheetId = "book";
         sheet.worksheetName = "Leaf1";
-        sheet.password = "secret";
+        sheet.password = "s&cret+#%";
         return sheet;
     }
 
@@ -113,6 +114,7 @@ public class SheetTests : IClassFixture<WebScriptServer>, IDisposable
         Assert.Equal(Leaf1, Load(sheet));
         Assert.Equal(Leaf1, sheet.GetTempData().ToJsonString());
         Assert.Equal("[{\"name\":\"Cleo\"}]", Load(sheet, "Leaf Two"));
+        Assert.Equal("[{\"name\":\"Dan\"}]", Load(sheet, "Q&A+#1%"));
     }
 
     [Fact]
@@ -142,7 +144,7 @@ public class SheetTests : IClassFixture<WebScriptServer>, IDisposable
         Assert.Equal("error", Load(sheet));
 
         sheet.DeleteData();
-        sheet.password = "secret";
+        sheet.password = "s&cret+#%";
         Assert.Equal(Leaf1, Load(sheet));
         Assert.False(File.Exists(CachePath(sheet)));
     }

@@ -230,8 +230,8 @@ namespace AlleTro
         private IEnumerator GetOnlineDataCoroutine(string worksheetName, CallBack callBack = null, ErrorCallBack errorCallBack = null)
         {
 
-            // Only spaces are percent-encoded; sheet "My Sheet" is sent as sheet=My%20Sheet.
-            string connectionString = webServiceUrl + "?" + "ssid=" + spreadsheetId + "&sheet=" + worksheetName.Replace(" ", "%20") + "&pass=" + password.Replace(" ", "%20") +
+            // Sheet and password are percent-encoded; sheet "My Sheet" is sent as sheet=My%20Sheet.
+            string connectionString = webServiceUrl + "?" + "ssid=" + spreadsheetId + "&sheet=" + Uri.EscapeDataString(worksheetName) + "&pass=" + Uri.EscapeDataString(password) +
                                       "&action=GetData";
 
             WWW www = new WWW(connectionString);
