@@ -263,7 +263,7 @@ namespace AlleTro
                     SaveData(worksheetName, jsonData);
                     if (callBack != null)
                     {
-                        callBack((JsonArray) arrayNode);
+                        callBack(jsonData);
                     }
                 }
                 else
